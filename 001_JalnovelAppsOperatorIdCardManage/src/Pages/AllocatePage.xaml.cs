@@ -1,0 +1,21 @@
+using Jalnovel.Apps.OperatorIdCardManager.ViewModels;
+using System.Windows.Controls;
+
+namespace Jalnovel.Apps.OperatorIdCardManager.Pages
+{
+    /// <summary>
+    /// Interaction logic for AllocatePage.xaml
+    /// </summary>
+    public partial class AllocatePage : UserControl
+	{
+		public AllocatePage(IWriteCardViewModel model)
+		{
+			// The DataContext is set before InitializeComponent so bindings resolve against the
+			// view model as they are created.
+			this.DataContext = model;
+			InitializeComponent();
+			// Loaded runs each time a page is constructed.
+			model.Loaded();
+		}
+    }
+}
