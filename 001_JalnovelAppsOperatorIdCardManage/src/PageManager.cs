@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using Jalnovel.Apps.OperatorIdCardManager.Pages;
 using Jalnovel.Apps.OperatorIdCardManager.ViewModels;
-using Jalnovel.WPF.Core.Converter;
 using Jalnovel.WPF.Core.ViewModels;
 using Jalnovel.WPF.Resources.Controls;
 

@@ -1,5 +1,4 @@
 using Jalnovel.Apps.OperatorIdCardManager.ViewModels;
-using Jalnovel.WPF.Security.Services;
 using Serilog;
 using System.Windows.Controls;
 

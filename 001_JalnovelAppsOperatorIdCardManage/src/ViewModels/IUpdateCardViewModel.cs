@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Jalnovel.WPF.Resources.Controls;
-using Jalnovel.WPF.Resources.Functionality;
-using Jalnovel.WPF.Resources.Notification;
 
 namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
 {

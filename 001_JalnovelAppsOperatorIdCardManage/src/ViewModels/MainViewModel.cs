@@ -1,5 +1,4 @@
 using Jalnovel.Apps.OperatorIdCardManager.Service;
-using Jalnovel.Apps.OperatorIdCardManager.Views;
 using Jalnovel.WPF.Core.DesignPattern;
 using Jalnovel.WPF.Core.ViewModels;
 using Jalnovel.WPF.Resources.Controls;

@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using Jalnovel.Apps.OperatorIdCardManager;
 using Jalnovel.Apps.OperatorIdCardManager.Service;
 using Jalnovel.Apps.OperatorIdCardManager.ViewModels;
 using Serilog;
