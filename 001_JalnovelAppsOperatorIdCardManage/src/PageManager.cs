@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Controls;
 using Jalnovel.Apps.OperatorIdCardManager.Pages;
 using Jalnovel.Apps.OperatorIdCardManager.ViewModels;
@@ -29,6 +30,8 @@ namespace Jalnovel.Apps.OperatorIdCardManager
             { return currentControl; }
             set
             {
+                // The page being replaced lets go of the reader's card events.
+                (currentControl?.DataContext as IDisposable)?.Dispose();
                 currentControl = value;
                 OnPropertyChanged(nameof(CurrentControl));
             }

@@ -1,6 +1,7 @@
 using Jalnovel.Apps.OperatorIdCardManager.ViewModels;
 using Serilog;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace Jalnovel.Apps.OperatorIdCardManager.Pages
 {
@@ -16,6 +17,27 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Pages
 			InitializeComponent();
 			// WelcomePageLoaded runs on every construction of this page.
 			model.WelcomePageLoaded();
+		}
+
+		private void ResellerSelectorList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			RunOnUserChange((ComboBox)sender, ((IWelcomeViewModel)DataContext).ResellerSelectionChangedCommand);
+		}
+
+		private void CustomerSelectorList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			RunOnUserChange((ComboBox)sender, ((IWelcomeViewModel)DataContext).CustomerSelectionChangedCommand);
+		}
+
+		/// <summary>
+		/// Runs the command only for a selection the user made, not for one the view model set.
+		/// </summary>
+		private static void RunOnUserChange(ComboBox list, ICommand command)
+		{
+			if (list.IsDropDownOpen || list.IsKeyboardFocusWithin)
+			{
+				command.Execute(null);
+			}
 		}
 	}
 }

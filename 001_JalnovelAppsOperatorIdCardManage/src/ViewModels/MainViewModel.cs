@@ -173,6 +173,8 @@ namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
 
         public void OnLoaded()
         {
+            App.Current.MainWindow.PreviewKeyDown += (sender, e) => Window_PreviewKeyDown(sender);
+            App.Current.MainWindow.PreviewMouseDown += Window_PreviewMouseDown;
             // The login dialog is only opened when the environment reports a compatible browser;
             // otherwise only a warning is shown.
             if (Jalnovel.WPF.Service.Jalnovel.JalnovelEnvironment.BrowserIsCompatible)

@@ -376,10 +376,10 @@ namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
                     currentCardType = _cardReaderContext.CardType;
                     if (_cardReaderContext.CardType == CardTypeName.Cscs)
                     {
-                        // A new model is made for each read so that nothing from a previously
-                        // presented card carries over.
-                        cscsCard = new CSCSCard();
-                        cscsCard.Fill(_cardReaderContext);
+                        // A new model is made, and filled, for each read so that nothing from a
+                        // previously presented card carries over; it keeps the API manager that
+                        // Update needs for the current customer.
+                        cscsCard = new CSCSCard(_apiManager, _cardReaderContext);
                         CscsIdVisibility = Visibility.Visible;
                         CscsTextBoxVisibility = Visibility.Visible;
                         UpdateIsEnabled = true;
