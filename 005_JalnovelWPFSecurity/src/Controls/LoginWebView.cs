@@ -15,6 +15,7 @@ namespace Jalnovel.WPF.Security.Controls
         private readonly ILogger logger;
         private readonly WebBrowser browser = new WebBrowser();
         private Uri callbackUri;
+        private bool done;
 
         public LoginWebView(ILogger logger)
         {
@@ -23,7 +24,9 @@ namespace Jalnovel.WPF.Security.Controls
             Width = 800;
             Height = 700;
             Content = browser;
-            browser.Navigating += Browser_Navigating;
+            // A redirect to the callback may show only once it has been followed, so both events are watched.
+            browser.Navigating += (sender, e) => e.Cancel = Complete(e.Uri);
+            browser.Navigated += (sender, e) => Complete(e.Uri);
         }
 
         public event EventHandler<AuthorizeResponse> Done;
@@ -34,17 +37,18 @@ namespace Jalnovel.WPF.Security.Controls
             browser.Navigate(startUri);
         }
 
-        private void Browser_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)
+        private bool Complete(Uri uri)
         {
-            if (e.Uri == null || !e.Uri.AbsoluteUri.StartsWith(callbackUri.AbsoluteUri, StringComparison.OrdinalIgnoreCase))
+            if (done || uri == null || !uri.AbsoluteUri.StartsWith(callbackUri.AbsoluteUri, StringComparison.OrdinalIgnoreCase))
             {
-                return;
+                return false;
             }
 
-            e.Cancel = true;
+            done = true;
             logger.Information("Sign-in callback reached");
-            Done?.Invoke(this, new AuthorizeResponse(e.Uri.AbsoluteUri));
+            Done?.Invoke(this, new AuthorizeResponse(uri.AbsoluteUri));
             Close();
+            return true;
         }
     }
 }
