@@ -125,6 +125,7 @@ namespace Jalnovel.OperatorIdCardManager.Tests
                 new JalnovelCard().InitialiseCard(reader);
                 reader.DetectCardType();
                 new JalnovelCard(record).Write(reader);
+                // Disposed here and by the using block, as the view models do: the second is harmless.
                 transaction.Dispose();
             }
 
