@@ -170,22 +170,38 @@ namespace Jalnovel.RFID.Driver
                 return readerChanged;
             }
 
-            CardUID = uid;
-            CardDetected = uid != null;
+            // The keys and the type first, so that a card never shows as detected before its type is known.
+            CardDetected = false;
             CardType = CardTypeName.None;
-            if (CardDetected)
+            if (uid != null)
             {
                 LoadKeys();
                 DetectCardType();
             }
 
+            CardUID = uid;
+            CardDetected = uid != null;
             return true;
         }
 
         private string FirstReader()
         {
             uint length = 0;
-            if (context == IntPtr.Zero || WinSCard.SCardListReaders(context, null, null, ref length) != 0 || length == 0)
+            if (context == IntPtr.Zero)
+            {
+                return null;
+            }
+
+            if (WinSCard.SCardListReaders(context, null, null, ref length) != 0)
+            {
+                // Windows stops the smart-card service with its last reader, which leaves the context
+                // invalid: release it, so that the next poll establishes a new one.
+                WinSCard.SCardReleaseContext(context);
+                context = IntPtr.Zero;
+                return null;
+            }
+
+            if (length == 0)
             {
                 return null;
             }
