@@ -4,6 +4,7 @@
 // - sign-in: an authorize page with a plain form for a user of the data file, which redirects to
 //   the client's redirect address with a code (and the state); a token endpoint for the code and
 //   refresh-token grants, whose tokens carry the user's name and their not-before and expiry times;
+//   a small page at the callback path (signin-callback), the redirect address that the app uses;
 // - the web API under api/, only for a bearer token that it issued and that has not expired.
 using System;
 using System.Collections.Concurrent;
@@ -90,6 +91,12 @@ namespace StandInServer
             if (path[0] == "connect" && path.Length == 2 && path[1] == "token" && request.HttpMethod == "POST")
             {
                 Token(Parse(body), response);
+                return;
+            }
+
+            if (path[0] == "signin-callback" && path.Length == 1)
+            {
+                Write(response, "text/html", "<html><body><p>Signed in.</p></body></html>");
                 return;
             }
 

@@ -24,9 +24,12 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Pages
 			RunOnUserChange((ComboBox)sender, ((IWelcomeViewModel)DataContext).ResellerSelectionChangedCommand);
 		}
 
+		/// <summary>
+		/// Runs for every change, the view model's own included: only this command shows the company.
+		/// </summary>
 		private void CustomerSelectorList_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			RunOnUserChange((ComboBox)sender, ((IWelcomeViewModel)DataContext).CustomerSelectionChangedCommand);
+			((IWelcomeViewModel)DataContext).CustomerSelectionChangedCommand.Execute(null);
 		}
 
 		/// <summary>

@@ -376,7 +376,8 @@ namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
 
                         MessageBox.Show("Token Expired");
                         System.Windows.Forms.Application.Restart();
-                        App.Current.Shutdown();
+                        // Shutdown may be called only on the UI thread, not on this timer's.
+                        App.Current.Dispatcher.Invoke(() => App.Current.Shutdown());
 
                     }
 
