@@ -105,6 +105,19 @@ namespace Jalnovel.OperatorIdCardManager.Tests
             Assert.Null(reader.CardUID);
         }
 
+        [Fact]
+        public void SectorStructuresKeepWhatIsSetThroughTheirBlocks()
+        {
+            var sector0 = new Sector0Structure();
+            sector0.Block1.OperatorSurname = "Mason";
+            var cscs = new CSCSSector0();
+            cscs.Block2.CSCSID = 87654321;
+            var sector5 = new Sector5Structure();
+            sector5.Block21.Customer2EAV = 110;
+
+            Assert.Equal(("Mason", 87654321u, (ushort)110), (sector0.Block1.OperatorSurname, cscs.Block2.CSCSID, sector5.Block21.Customer2EAV));
+        }
+
         public void Dispose()
         {
             reader?.KillTask();

@@ -1,19 +1,15 @@
 namespace Jalnovel.Apps.OperatorIdCardManager.Models
 {
     /// <summary>
-    /// Like Sector0Structure, every access to Block1 or Block2 yields a fresh empty object.
+    /// Like Sector0Structure, Block1 and Block2 each keep one block object.
     /// </summary>
     public class CSCSSector0
     {
         public CSCSSector0Block1 Block1
-        {
-            get { return new CSCSSector0Block1(); }
-        }
+        { get; } = new CSCSSector0Block1();
 
         public CSCSSector0Block2 Block2
-        {
-            get { return new CSCSSector0Block2(); }
-        }
+        { get; } = new CSCSSector0Block2();
 
         public CSCSSector0()
         {

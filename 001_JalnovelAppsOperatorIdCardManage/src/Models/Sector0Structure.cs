@@ -1,20 +1,16 @@
 namespace Jalnovel.Apps.OperatorIdCardManager.Models
 {
     /// <summary>
-    /// Each property access returns a new empty block object, so values set through it are not
-    /// kept.
+    /// Holds the blocks of sector 0; each property keeps one block object, so values set through
+    /// it are kept.
     /// </summary>
     public class Sector0Structure
     {
         public Sector0Block1 Block1
-        {
-            get { return new Sector0Block1(); }
-        }
+        { get; } = new Sector0Block1();
 
         public Sector0Block2 Block2
-        {
-            get { return new Sector0Block2(); }
-        }
+        { get; } = new Sector0Block2();
 
         public Sector0Structure()
         {

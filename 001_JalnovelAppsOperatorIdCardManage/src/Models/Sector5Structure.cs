@@ -8,22 +8,15 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
     public class Sector5Structure
     {
         /// <summary>
-        /// Each access returns a new zeroed block, so nothing assigned through these properties
-        /// persists.
+        /// Each property keeps one block, so what is assigned through these properties persists.
         /// </summary>
         public Sector5Block20 Block20
-        {
-            get{return new Sector5Block20();}
-        }
+        { get; } = new Sector5Block20();
 
         public Sector5Block21 Block21
-        {
-            get { return new Sector5Block21(); }
-        }
+        { get; } = new Sector5Block21();
         public Sector5Block22 Block22
-        {
-            get { return new Sector5Block22(); }
-        }
+        { get; } = new Sector5Block22();
 
         public Sector5Structure()
         {
