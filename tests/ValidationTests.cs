@@ -51,6 +51,7 @@ namespace Jalnovel.OperatorIdCardManager.Tests
         public void RequiredUIntAndNestedObjectValidation()
         {
             Assert.Equal(new[] { "Count is required" }, Errors(new Holder { Count = "-1", Tool = new Tool() }));
+            Assert.Empty(Errors(new Holder { Count = "3", Tool = null }));
 
             var nested = Validate(new Holder { Count = "3", Tool = new Tool { VibrationLevel = 1000 } }).Single();
             Assert.IsType<CompositeValidationResult>(nested);

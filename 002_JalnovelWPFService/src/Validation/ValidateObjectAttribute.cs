@@ -17,8 +17,10 @@ namespace Jalnovel.WPF.Service.Validation
         /// <param name="validationContext">The context the validation must take place within</param>
         protected override ValidationResult IsValid(object value, ValidationContext validationContext)
         {
-            // A null value reaches the ValidationContext constructor, which rejects it with an
-            // exception.
+            // A null object has nothing to validate inside it; the ValidationContext constructor
+            // would reject it with an exception.
+            if (value == null) return ValidationResult.Success;
+
             var results = new List<ValidationResult>();
 
             var context = new ValidationContext(value, null, null);
