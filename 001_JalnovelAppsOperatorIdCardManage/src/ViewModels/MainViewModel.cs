@@ -293,9 +293,10 @@ namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
             }
             catch (Exception ex)
             {
-                // Failures are only logged; IsUserAuthenticated stays false and Login_Done takes
-                // the not-authenticated branch.
+                // Failures are logged and shown as a failed authorisation; IsUserAuthenticated
+                // stays false and Login_Done takes the not-authenticated branch.
                 _logger.Information("Unexpected error while trying to authenticate the user: " + ex.Message);
+                new MessageWindow("Error", "Authorisation Failed", ex.Message, MessageType.Warning).Show();
             }
         }
 

@@ -441,13 +441,14 @@ namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
             MessageWindow messageWindow = null;
 
             // The customer check comes first so a card from another company gets its own message.
-            // An operator id in OperatorList also passes the second check even if it belongs to an
-            // operator of another customer on the same card. Ids are compared ignoring case.
+            // The second check takes the customer's operator that CardUIUpdateFromModel shows, so
+            // another customer's operator on the same card grants nothing. Ids are compared
+            // ignoring case.
             if (cardOperators.Any(co => co.CustomerId == _apiManager.CustomerID))
             {
                 // ReSharper disable once SimplifyLinqExpressionUseAll
-                if (cardOperators.Any(co => _apiManager.OperatorList.Any(
-                        ol => ol.OperatorId.Equals(co.OperatorId, StringComparison.InvariantCultureIgnoreCase))))
+                if (_apiManager.OperatorList.Any(ol => ol.OperatorId.Equals(
+                        cardOperators.First(co => co.CustomerId == _apiManager.CustomerID).OperatorId, StringComparison.InvariantCultureIgnoreCase)))
                 {
                     CardUIUpdateFromModel();
                 }

@@ -180,6 +180,7 @@ namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
                 // below.
                 CardId = null;
                 CardType = CardTypeName.None;
+                AllocatedToVisibility = Visibility.Collapsed;
                 AllocatedTo = string.Empty;
                 EAV = string.Empty;
                 ELV = string.Empty;
@@ -228,16 +229,17 @@ namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
 
             // The card's data is read only when no operator has this UID as its custom card id.
             var readCardOperator = ReadLegacyCardOperator();
+            // The fields are cleared first, so a card with no readable operator, or whose operator
+            // id is not in AllOperators, ends up with the row hidden rather than showing stale
+            // values.
+            AllocatedToVisibility = Visibility.Collapsed;
+            AllocatedTo = string.Empty;
+            EAV = string.Empty;
+            ELV = string.Empty;
+
             // Custom Card Id was not found, attempt to read the card and check for operator
             if (readCardOperator is not null)
             {
-                // The fields are cleared first, so a card whose operator id is not in AllOperators
-                // ends up with the row hidden rather than showing stale values.
-                AllocatedToVisibility = Visibility.Collapsed;
-                AllocatedTo = string.Empty;
-                EAV = string.Empty;
-                ELV = string.Empty;
-
                 // fill the operator name and details
                 var opDetails = _apiManager.AllOperators
                     .Where(x => x.OperatorId == readCardOperator.OperatorId).SingleOrDefault();

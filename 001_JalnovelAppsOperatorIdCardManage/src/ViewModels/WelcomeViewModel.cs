@@ -166,8 +166,9 @@ namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
                 }
                 else
                 {
-                    // With no matching reseller, the company ID is reset, because a company
-                    // belongs to the reseller it was loaded under.
+                    // With no matching reseller, the reseller and company IDs are reset, because a
+                    // company belongs to the reseller it was loaded under.
+                    this._apiManager.ResellerID = 0;
                     this._apiManager.CustomerID = 0;
                     this.ResellerListSelectedItem = null;
                 }
@@ -184,7 +185,7 @@ namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
 			Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)this.UpdateCardStatusBox);
 		}
 
-		private void CustomerSelectionChanged()
+		private async void CustomerSelectionChanged()
 		{
 			if (CustomerListSelectedItem != null)
 			{
@@ -195,9 +196,8 @@ namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
 			{
 				this._apiManager.RaiseCustomerSelectionChanged(false, null);
 			}
-			// Not awaited, so the operator list may still be loading when the controls below are
-			// updated.
-			this._apiManager.InitializeOperatorsAsync();
+			// Awaited, so the controls below are updated once the operator list has loaded.
+			await this._apiManager.InitializeOperatorsAsync();
 			this.UpdateViewCardControls();
 		}
 
@@ -220,12 +220,12 @@ namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
 
 		private void UpdateViewCardControls()
 		{
-			// Only a selected company shows the allocate button; clearing the selection leaves the
-			// visibilities as they were.
+			// Only a selected company shows the write and allocate buttons; clearing the selection
+			// leaves the visibilities as they were.
 			if (this.CustomerListSelectedItem != null)
 			{
 				this.AllocateCardVisibility = Visibility.Visible;
-				this.WriteCardVisibility = Visibility.Collapsed;
+				this.WriteCardVisibility = Visibility.Visible;
 			}
 		}
 

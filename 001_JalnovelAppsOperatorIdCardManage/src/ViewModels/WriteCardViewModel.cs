@@ -187,6 +187,8 @@ namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
 		private async void AllocateCard()
 		{
 			var operatorRow = this.GridSelectedItem as Operator;
+			// With no grid row selected there is no operator to allocate the card to.
+			if (operatorRow == null) return;
 			string warnMessage = $"Are you sure you want to assign card id {this.CardId} to operator {operatorRow.FirstName} {operatorRow.LastName}?";
 
 			// Check to see if the card ID is already assigned so that the operator can be updated
@@ -245,6 +247,11 @@ namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
 					msgWin1.Show();
 					return;
 				}
+			}
+			else
+			{
+				// With no grid row selected there is no record to write.
+				return;
 			}
 
 			// Any warning was shown and the method returned above, so a valid record reaches this
