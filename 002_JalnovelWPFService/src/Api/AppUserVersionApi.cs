@@ -15,7 +15,7 @@ namespace Jalnovel.WPF.Service.Api
         /// </summary>
         public static async Task<HttpResponseMessage> LogAppUserVersion(string accessToken, int customerId, string appName, string appVersion)
         {
-            var client = new HttpClient()
+            using var client = new HttpClient()
             {
                 BaseAddress = new Uri(IdentityConstants.JalnovelWebApi)
             };
@@ -36,7 +36,7 @@ namespace Jalnovel.WPF.Service.Api
 
             var json = JsonConvert.SerializeObject(payload);
 
-            HttpContent content = new StringContent(json);
+            using HttpContent content = new StringContent(json);
 
             content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 

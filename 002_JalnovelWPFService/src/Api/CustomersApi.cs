@@ -23,7 +23,7 @@ namespace Jalnovel.WPF.Service.Api
         /// <exception cref="HttpRequestException">Thrown when the response status is not OK.</exception>
         public static async Task<List<Customer>> GetAsync(string accessToken)
         {
-            var client = new HttpClient()
+            using var client = new HttpClient()
             {
                 BaseAddress = new Uri(IdentityConstants.JalnovelWebApi)
             };
@@ -35,7 +35,7 @@ namespace Jalnovel.WPF.Service.Api
                 client.SetBearerToken(accessToken);
             }
 
-            var response = await client.GetAsync("customers").ConfigureAwait(false);
+            using var response = await client.GetAsync("customers").ConfigureAwait(false);
 
             // Only 200 is accepted; anything else, such as 204, throws with the code and name, for
             // example "401 - Unauthorized".
@@ -59,7 +59,7 @@ namespace Jalnovel.WPF.Service.Api
         /// <exception cref="HttpRequestException">Thrown when the response status is not OK.</exception>
         public static async Task<List<Customer>> GetByResellerAsync(string accessToken, int resellerId)
         {
-            var client = new HttpClient()
+            using var client = new HttpClient()
             {
                 BaseAddress = new Uri(IdentityConstants.JalnovelWebApi)
             };
@@ -71,7 +71,7 @@ namespace Jalnovel.WPF.Service.Api
 
             // The reseller id is placed in the path, so this endpoint returns customers for that
             // reseller only.
-            var response = await client.GetAsync($"customers/{resellerId}").ConfigureAwait(false);
+            using var response = await client.GetAsync($"customers/{resellerId}").ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.OK)
             {

@@ -22,7 +22,7 @@ namespace Jalnovel.WPF.Service.Api
         /// <exception cref="HttpRequestException">Thrown when the response status is not OK.</exception>
         public static async Task<List<Manufacturer>> GetAsync(string accessToken)
         {
-            var client = new HttpClient()
+            using var client = new HttpClient()
             {
                 BaseAddress = new Uri(IdentityConstants.JalnovelWebApi)
             };
@@ -33,7 +33,7 @@ namespace Jalnovel.WPF.Service.Api
             }
 
             // The trailing slash is part of the relative route sent to the server.
-            var response = await client.GetAsync("manufacturers/").ConfigureAwait(false);
+            using var response = await client.GetAsync("manufacturers/").ConfigureAwait(false);
 
             // Only 200 is accepted; any other status throws with code and name, for example "404 -
             // NotFound".

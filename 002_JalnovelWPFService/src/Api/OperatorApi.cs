@@ -23,7 +23,7 @@ namespace Jalnovel.WPF.Service.Api
         [Obsolete("This api has been superseded by the OperatorsApi")]
         public static async Task<List<Operator>> GetAsync(string accessToken)
         {
-            var client = new HttpClient()
+            using var client = new HttpClient()
             {
                 BaseAddress = new Uri(IdentityConstants.JalnovelWebApi)
             };
@@ -34,7 +34,7 @@ namespace Jalnovel.WPF.Service.Api
             }
 
             // Uses the singular "operator" route with no customer filter.
-            var response = await client.GetAsync("operator").ConfigureAwait(false);
+            using var response = await client.GetAsync("operator").ConfigureAwait(false);
 
             // Only 200 is accepted; any other status throws with code and name, for example "500 -
             // InternalServerError".

@@ -24,7 +24,7 @@ namespace Jalnovel.WPF.Service.Api
         /// <exception cref="HttpRequestException">Thrown when the response status is not OK.</exception>
         public static async Task<List<Operator>> GetAsync(string accessToken, int customerId)
         {
-            var client = new HttpClient()
+            using var client = new HttpClient()
             {
                 BaseAddress = new Uri(IdentityConstants.JalnovelWebApi)
             };
@@ -34,10 +34,8 @@ namespace Jalnovel.WPF.Service.Api
                 client.SetBearerToken(accessToken);
             }
 
-            HttpResponseMessage response = null;
-
             // The customer id in the path limits the result to that customer's operators.
-            response = await client.GetAsync($"operators/{customerId}").ConfigureAwait(false);
+            using HttpResponseMessage response = await client.GetAsync($"operators/{customerId}").ConfigureAwait(false);
 
             // Only 200 is accepted; any other status throws with code and name, for example "404 -
             // NotFound".
@@ -61,7 +59,7 @@ namespace Jalnovel.WPF.Service.Api
         /// <returns>The response of the API call.</returns>
         public static async Task<HttpResponseMessage> AllocateCustomCardToOperator(string accessToken, int customerId, string operatorExternalId, string customerCardId)
         {
-            var client = new HttpClient()
+            using var client = new HttpClient()
             {
                 BaseAddress = new Uri(IdentityConstants.JalnovelWebApi)
             };
@@ -82,7 +80,7 @@ namespace Jalnovel.WPF.Service.Api
 
             var json = JsonConvert.SerializeObject(payload);
 
-            HttpContent content = new StringContent(json);
+            using HttpContent content = new StringContent(json);
 
             content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 

@@ -24,7 +24,7 @@ namespace Jalnovel.WPF.Service.Api
         {
             // A new client is created per call and its base address comes from the shared identity
             // constants.
-            var client = new HttpClient()
+            using var client = new HttpClient()
             {
                 BaseAddress = new Uri(IdentityConstants.JalnovelWebApi)
             };
@@ -36,7 +36,7 @@ namespace Jalnovel.WPF.Service.Api
             }
 
             // Response
-            var response = await client.GetAsync("resellers").ConfigureAwait(false);
+            using var response = await client.GetAsync("resellers").ConfigureAwait(false);
 
             // Only 200 counts as success; any other status, including other 2xx codes, becomes an
             // exception carrying the numeric and named status, for example "404 - NotFound".

@@ -23,7 +23,7 @@ namespace Jalnovel.WPF.Service.Api
         /// <exception cref="HttpRequestException">Thrown when the response status is not OK.</exception>
         public static async Task<List<Tool>> GetAsync(string accessToken, int customerId)
         {
-            var client = new HttpClient()
+            using var client = new HttpClient()
             {
                 BaseAddress = new Uri(IdentityConstants.JalnovelWebApi)
             };
@@ -34,7 +34,7 @@ namespace Jalnovel.WPF.Service.Api
             }
 
             // The customer id in the path limits the result to that customer's tools.
-            var response = await client.GetAsync($"tools/{customerId}").ConfigureAwait(false);
+            using var response = await client.GetAsync($"tools/{customerId}").ConfigureAwait(false);
 
             // Only 200 is accepted; any other status throws with code and name, for example "401 -
             // Unauthorized".

@@ -17,9 +17,9 @@ namespace Jalnovel.WPF.Service.Jalnovel
         {
             get
             {
-                // A new control is created on every read, so cache the result rather than calling
-                // this repeatedly.
-                var browser = new WebBrowser();
+                // A new control is created, and disposed, on every read, so cache the result rather
+                // than calling this repeatedly.
+                using var browser = new WebBrowser();
 
                 // Version 9 or later counts as compatible; a major version of 8 returns false.
                 return browser.Version.Major >= 9;
