@@ -446,9 +446,10 @@ namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
             // ignoring case.
             if (cardOperators.Any(co => co.CustomerId == _apiManager.CustomerID))
             {
+                var customerOperatorId = cardOperators.First(co => co.CustomerId == _apiManager.CustomerID).OperatorId;
                 // ReSharper disable once SimplifyLinqExpressionUseAll
-                if (_apiManager.OperatorList.Any(ol => ol.OperatorId.Equals(
-                        cardOperators.First(co => co.CustomerId == _apiManager.CustomerID).OperatorId, StringComparison.InvariantCultureIgnoreCase)))
+                if (_apiManager.OperatorList.Any(
+                        ol => ol.OperatorId.Equals(customerOperatorId, StringComparison.InvariantCultureIgnoreCase)))
                 {
                     CardUIUpdateFromModel();
                 }
