@@ -47,12 +47,12 @@ namespace Jalnovel.Apps.OperatorIdCardManager
         protected override void OnStartup(StartupEventArgs e)
         {
             Version version = Assembly.GetEntryAssembly().GetName().Version;
-            this._logger.Information<string>(string.Format("Current version: {0}.{1} build {2}", version.Major, version.Minor, version.Build), string.Empty);
+            this._logger.Information(string.Format("Current version: {0}.{1} build {2}", version.Major, version.Minor, version.Build), string.Empty);
             this._logger.Information("Application launched by user!");
             base.OnStartup(e);
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(this.CurrentDomain_UnhandledException);
             FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement), new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag)));
-            this.MainWindow = (Window)App.Container.GetInstance<MainWindow>();
+            this.MainWindow = App.Container.GetInstance<MainWindow>();
             Application.Current.MainWindow.Show();
             Task.Run(async () =>
             {
@@ -94,9 +94,8 @@ namespace Jalnovel.Apps.OperatorIdCardManager
 
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            object exceptionObject = e.ExceptionObject;
             this._logger.Error("An unhanded exception has occurred:");
-            this._logger.Error(exceptionObject.ToString());
+            this._logger.Error(e.ExceptionObject.ToString());
         }
     }
 
@@ -104,16 +103,14 @@ namespace Jalnovel.Apps.OperatorIdCardManager
     {
         public MainWindow(IMainViewModel model)
         {
-            MainWindow._model = ((model != null)
-            ? model
-            : throw new ArgumentNullException("model"));
+            MainWindow._model = model ?? throw new ArgumentNullException(nameof(model));
             this.InitializeComponent();
             this.DataContext = MainWindow._model;
             this.Loaded += new RoutedEventHandler(this.MainWindow_Loaded);
-            string text = ConfigurationManager.AppSettings["JalnovelAnalyticsEnvironment"];
-            if (!string.IsNullOrEmpty(text))
+            string environment = ConfigurationManager.AppSettings["JalnovelAnalyticsEnvironment"];
+            if (!string.IsNullOrEmpty(environment))
             {
-                this.Title = "Jalnovel Operator ID Card Manager - " + text;
+                this.Title = "Jalnovel Operator ID Card Manager - " + environment;
             }
         }
 
@@ -147,11 +144,9 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Properties
         {
             get
             {
-                bool flag = Resources.resourceMan == null;
-                if (flag)
+                if (Resources.resourceMan == null)
                 {
-                    ResourceManager resourceManager = new ResourceManager("Jalnovel.Apps.OperatorIdCardManager.Properties.Resources", typeof(Resources).Assembly);
-                    Resources.resourceMan = resourceManager;
+                    Resources.resourceMan = new ResourceManager("Jalnovel.Apps.OperatorIdCardManager.Properties.Resources", typeof(Resources).Assembly);
                 }
 
                 return Resources.resourceMan;
@@ -204,15 +199,13 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
         public CSCSCard(IApiManager apiMan, ICardReaderContext readerContext)
         {
             this.apiManager = apiMan;
-            ICardReaderContext context = readerContext;
             this.InitialiseBlocks();
-            this.Fill(context);
+            this.Fill(readerContext);
         }
 
         public override void Fill(ICardReaderContext context)
         {
-            bool cardType = context.CardType == CardTypeName.CSCS;
-            if (cardType)
+            if (context.CardType == CardTypeName.CSCS)
             {
                 this.ReadBlock(context, 0, 0).Take(16).ToArray<byte>().CopyTo(base.Sector0.ManufacturerData.Data, 0);
                 this.ReadBlock(context, 1, 0).Take(16).ToArray<byte>().CopyTo(base.Sector0.Block1.Data, 0);
@@ -233,11 +226,9 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
         public void Update(ICardReaderContext context)
         {
             this.CheckCardSecurity(context);
-            bool flag = this.Operators.Any((MifareOperator o) => o.CustomerId == this.apiManager.CustomerID);
-            bool flag2 = flag;
-            if (flag2)
+            if (this.Operators.Any(o => o.CustomerId == this.apiManager.CustomerID))
             {
-                MifareOperator mifareOperator = this.operators.Single((MifareOperator o) => o.CustomerId == this.apiManager.CustomerID);
+                MifareOperator mifareOperator = this.operators.Single(o => o.CustomerId == this.apiManager.CustomerID);
                 byte blockNumber = (byte)(this.operators.IndexOf(mifareOperator, 0) + 20);
                 this.WriteBlock(context, blockNumber, mifareOperator.Data, 4, 97);
             }
@@ -249,15 +240,11 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
 
         public void Update(ICardReaderContext context, Operator operatorRecord)
         {
-            bool flag = this.OperatorIsValid(operatorRecord);
-            bool flag2 = flag;
-            if (flag2)
+            if (this.OperatorIsValid(operatorRecord))
             {
-                bool flag3 = this.Operators.Any((MifareOperator o) => o.CustomerId == this.apiManager.CustomerID);
-                bool flag4 = flag3;
-                if (flag4)
+                if (this.Operators.Any(o => o.CustomerId == this.apiManager.CustomerID))
                 {
-                    MifareOperator mifareOperator = this.operators.Single((MifareOperator o) => o.CustomerId == this.apiManager.CustomerID);
+                    MifareOperator mifareOperator = this.operators.Single(o => o.CustomerId == this.apiManager.CustomerID);
                     mifareOperator.OperatorId = operatorRecord.OperatorId;
                     mifareOperator.EAV = operatorRecord.EavLevel;
                     mifareOperator.ELV = operatorRecord.ElvLevel;
@@ -290,38 +277,27 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
         public bool OperatorIsValid(Operator operatorRecord)
         {
             bool result = true;
-            bool flag = string.IsNullOrEmpty(this.FirstInitial) || string.IsNullOrEmpty(this.LastName);
-            bool flag2 = flag;
-            if (flag2)
+            if (string.IsNullOrEmpty(this.FirstInitial) || string.IsNullOrEmpty(this.LastName))
             {
                 throw new ApplicationException("This CSCS card has not been initialised.");
             }
 
-            bool flag3 = operatorRecord.FirstName.Trim().Substring(0, 1).ToLower() != this.FirstInitial.ToLower();
-            bool flag4 = flag3;
-            if (flag4)
+            if (operatorRecord.FirstName.Trim().Substring(0, 1).ToLower() != this.FirstInitial.ToLower())
             {
                 result = false;
             }
 
-            bool flag5 = operatorRecord.LastName.Trim().ToLower() != this.LastName.ToLower();
-            bool flag6 = flag5;
-            if (flag6)
+            if (operatorRecord.LastName.Trim().ToLower() != this.LastName.ToLower())
             {
                 result = false;
             }
 
-            bool flag7 = operatorRecord.CSCSId != this.CscsId;
-            bool flag8 = flag7;
-            if (flag8)
+            if (operatorRecord.CSCSId != this.CscsId)
             {
                 result = false;
             }
 
-            uint? num = operatorRecord.CSCSId;
-            bool flag9 = num == null;
-            bool flag10 = flag9;
-            if (flag10)
+            if (operatorRecord.CSCSId == null)
             {
                 result = false;
             }
@@ -333,9 +309,8 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
         {
             get
             {
-                byte[] bytes = this.Sector0.Block1.Data.Take(1).ToArray<byte>();
-                string result = Encoding.ASCII.GetString(bytes).Trim().Trim(new char[1]);
-                return result;
+                byte[] bytes = this.Sector0.Block1.Data.Take(1).ToArray();
+                return Encoding.ASCII.GetString(bytes).Trim().Trim('\0');
             }
         }
 
@@ -351,9 +326,8 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
         {
             get
             {
-                byte[] bytes = this.Sector0.Block1.Data.Skip(1).TakeWhile(b => b > 0).ToArray<byte>();
-                string result = Encoding.ASCII.GetString(bytes).Trim().Trim(new char[1]);
-                return result;
+                byte[] bytes = this.Sector0.Block1.Data.Skip(1).TakeWhile(b => b > 0).ToArray();
+                return Encoding.ASCII.GetString(bytes).Trim().Trim('\0');
             }
         }
 
@@ -361,15 +335,13 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
         {
             get
             {
-                byte[] array = this.Sector0.Block2.Data.Take(4).ToArray<byte>();
-                bool isLittleEndian = BitConverter.IsLittleEndian;
-                if (isLittleEndian)
+                byte[] bytes = this.Sector0.Block2.Data.Take(4).ToArray();
+                if (BitConverter.IsLittleEndian)
                 {
-                    Array.Reverse(array);
+                    Array.Reverse(bytes);
                 }
 
-                uint result = BitConverter.ToUInt32(array, 0);
-                return result;
+                return BitConverter.ToUInt32(bytes, 0);
             }
         }
 
@@ -416,9 +388,7 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
         {
             get
             {
-                bool flag = this.operators == null;
-                bool flag2 = flag;
-                if (flag2)
+                if (this.operators == null)
                 {
                     this.operators = new List<MifareOperator>
                     {
@@ -444,21 +414,17 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
         {
             get
             {
-                byte b = this.Sector5.Block0.Data[15];
-                bool flag = b != 2;
-                bool flag2 = flag;
-                if (flag2)
+                byte cardType = this.Sector5.Block0.Data[15];
+                if (cardType != 2)
                 {
                     throw new ArgumentException("Invalid Card Type");
                 }
 
-                return (CardTypeName)b;
+                return (CardTypeName)cardType;
             }
             set
             {
-                bool flag = value != CardTypeName.CSCS;
-                bool flag2 = flag;
-                if (flag2)
+                if (value != CardTypeName.CSCS)
                 {
                     throw new ArgumentException("Invalid Card Type");
                 }
@@ -469,21 +435,15 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
 
         public bool CheckCardSecurity(ICardReaderContext context)
         {
-            bool flag = !this.cardSecurityIsValid;
-            bool flag2 = flag;
-            if (flag2)
+            if (!this.cardSecurityIsValid)
             {
-                bool flag3 = this.Sector5.Trailer.AccessBytes.SequenceEqual(HIDConstants.ACCESS_BITS_CSCS_SECTOR_5);
-                bool flag4 = flag3;
-                if (flag4)
+                if (this.Sector5.Trailer.AccessBytes.SequenceEqual(HIDConstants.ACCESS_BITS_CSCS_SECTOR_5))
                 {
                     this.cardSecurityIsValid = true;
                 }
                 else
                 {
-                    bool flag5 = this.WriteBlock(context, 23, HIDConstants.TRAILER_CSCS_SECTOR_5, 4, 97);
-                    bool flag6 = flag5;
-                    if (flag6)
+                    if (this.WriteBlock(context, 23, HIDConstants.TRAILER_CSCS_SECTOR_5, 4, 97))
                     {
                         this.cardSecurityIsValid = true;
                     }
@@ -589,9 +549,7 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
         protected byte[] ReadBlock(ICardReaderContext reader, byte blockNumber, byte keySlot)
         {
             ScardTransmitResult scardTransmitResult = reader.ReadBlock(blockNumber, keySlot, 96);
-            bool flag = !scardTransmitResult.IsSuccess;
-            bool flag2 = flag;
-            if (flag2)
+            if (!scardTransmitResult.IsSuccess)
             {
                 throw new ApplicationException("Error reading the card data: " + scardTransmitResult.StatusCode.ToString());
             }
@@ -601,9 +559,7 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
         protected bool WriteBlock(ICardReaderContext reader, byte blockNumber, byte[] data, byte keySlot, byte keyType = 97)
         {
             ScardTransmitResult scardTransmitResult = reader.WriteBlock(blockNumber, data, keySlot, keyType);
-            bool flag = !scardTransmitResult.IsSuccess;
-            bool flag2 = flag;
-            if (flag2)
+            if (!scardTransmitResult.IsSuccess)
             {
                 throw new ApplicationException("Error writing the card data: " + scardTransmitResult.StatusCode.ToString());
             }
@@ -670,15 +626,13 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
             get
             {
                 byte[] array = new byte[6];
-                this.data.Take(6).ToArray<byte>().CopyTo(array, 0);
+                this.data.Take(6).ToArray().CopyTo(array, 0);
                 return array;
             }
 
             set
             {
-                bool flag = value.Length == 6;
-                bool flag2 = flag;
-                if (flag2)
+                if (value.Length == 6)
                 {
                     value.CopyTo(this.data, 0);
                 }
@@ -690,17 +644,13 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
             get
             {
                 byte[] array = new byte[6];
-                (from b in (from b in this.data.Skip(10)
-                            select b).Take(6)
-                 select b).ToArray<byte>().CopyTo(array, 0);
+                this.data.Skip(10).Take(6).ToArray().CopyTo(array, 0);
                 return array;
             }
 
             set
             {
-                bool flag = value.Length == 6;
-                bool flag2 = flag;
-                if (flag2)
+                if (value.Length == 6)
                 {
                     value.CopyTo(this.data, 10);
                 }
@@ -712,17 +662,13 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
             get
             {
                 byte[] array = new byte[4];
-                (from b in (from b in this.data.Skip(6)
-                            select b).Take(4)
-                 select b).ToArray<byte>().CopyTo(array, 0);
+                this.data.Skip(6).Take(4).ToArray().CopyTo(array, 0);
                 return array;
             }
 
             set
             {
-                bool flag = value.Length == 4;
-                bool flag2 = flag;
-                if (flag2)
+                if (value.Length == 4)
                 {
                     value.CopyTo(this.data, 6);
                 }
@@ -748,9 +694,7 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
 
             set
             {
-                bool flag = value.Length < this.dataLength;
-                bool flag2 = flag;
-                if (flag2)
+                if (value.Length < this.dataLength)
                 {
                     throw new ApplicationException("Invalid Operator Data");
                 }
@@ -765,15 +709,12 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
         {
             get
             {
-                byte[] operatorIdBytes = (from b in this.Data.Take(8)
-                                          select b).ToArray<byte>();
+                byte[] operatorIdBytes = this.Data.Take(8).ToArray();
                 return MifareUtils.GetOperatorIdFromBytes(operatorIdBytes);
             }
             set
             {
-                bool flag = value.Length > 16;
-                bool flag2 = flag;
-                if (flag2)
+                if (value.Length > 16)
                 {
                     throw new ArgumentException("Invalid Operator ID");
                 }
@@ -789,8 +730,7 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
         {
             get
             {
-                byte[] customerIdBytes = (from b in this.Data.Skip(8).Take(2)
-                                          select b).ToArray<byte>();
+                byte[] customerIdBytes = this.Data.Skip(8).Take(2).ToArray();
                 return MifareUtils.GetUInt16FromBytes(customerIdBytes);
             }
             set
@@ -808,8 +748,7 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
         {
             get
             {
-                byte[] eavBytes = (from b in this.Data.Skip(10).Take(2)
-                                   select b).ToArray<byte>();
+                byte[] eavBytes = this.Data.Skip(10).Take(2).ToArray();
                 return MifareUtils.GetUInt16FromBytes(eavBytes);
             }
             set
@@ -827,8 +766,7 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
         {
             get
             {
-                byte[] elvBytes = (from b in this.Data.Skip(12).Take(2)
-                                   select b).ToArray<byte>();
+                byte[] elvBytes = this.Data.Skip(12).Take(2).ToArray();
                 return MifareUtils.GetUInt16FromBytes(elvBytes);
             }
             set
