@@ -161,9 +161,9 @@ namespace Jalnovel.Apps.OperatorIdCardManager.Models
 
         public void Write(ICardReaderContext context)
         {
-            // Type 254 writes both trailers with key slot 0 every time, without checking whether
-            // the card is already secured.
-            if ((uint)context.CardType == 254)
+            // A MIFARE Classic card gets both trailers written with key slot 0 every time, without
+            // checking whether the card is already secured.
+            if (context.CardType == CardTypeName.MIFARE_CLASSIC)
             {
                 WriteBlock(context, 3, HIDConstants.TRAILER_JALNOVEL_SECTOR_0, 0, 97);
                 WriteBlock(context, 23, HIDConstants.TRAILER_JALNOVEL_SECTOR_5, 0, 97);
