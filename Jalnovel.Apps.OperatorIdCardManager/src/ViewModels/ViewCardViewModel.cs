@@ -193,7 +193,7 @@ namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
             {
                 CardId = _cardReaderContext.CardUID;
                 CardType = ReadCardType();
-                FindAssingedOperator(CardId);
+                FindAssignedOperator(CardId);
                 return;
             }
 
@@ -202,7 +202,7 @@ namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
             {
                 CardId = _cardReaderContext.CardUID;
                 CardType = ReadCardType();
-                FindAssingedOperator(CardId);
+                FindAssignedOperator(CardId);
             }
         }
 
@@ -211,7 +211,7 @@ namespace Jalnovel.Apps.OperatorIdCardManager.ViewModels
         /// If it is not found, check for the legacy card format
         /// </summary>
         /// <param name="customCardId">The card id to search with</param>
-        private void FindAssingedOperator(string customCardId)
+        private void FindAssignedOperator(string customCardId)
         {
             // The lookup by custom card id comes first and needs no read of the card's data.
             // Operators with a null CustomCardId are skipped, so a null CardId cannot match them.
