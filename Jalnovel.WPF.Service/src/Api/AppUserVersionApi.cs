@@ -40,7 +40,7 @@ namespace Jalnovel.WPF.Service.Api
 
             content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-            return await client.PostAsync(String.Format("appuserversionlog/postappuserversion"), content);
+            return await client.PostAsync("appuserversionlog/postappuserversion", content);
         }
     }
 }

@@ -55,9 +55,9 @@ namespace Jalnovel.WPF.Service.Api
         /// <param name="accessToken">The access token required to call the API.</param>
         /// <param name="customerId">The customer id.</param>
         /// <param name="operatorExternalId">The op id used by external systems.</param>
-        /// <param name="customerCardId">The custom card id.</param>
+        /// <param name="customCardId">The custom card id.</param>
         /// <returns>The response of the API call.</returns>
-        public static async Task<HttpResponseMessage> AllocateCustomCardToOperator(string accessToken, int customerId, string operatorExternalId, string customerCardId)
+        public static async Task<HttpResponseMessage> AllocateCustomCardToOperator(string accessToken, int customerId, string operatorExternalId, string customCardId)
         {
             using var client = new HttpClient()
             {
@@ -69,13 +69,12 @@ namespace Jalnovel.WPF.Service.Api
                 client.SetBearerToken(accessToken);
             }
 
-            // The server sees the card under the key customCardId even though the parameter is
-            // named customerCardId, so keep these JSON names when renaming.
+            // The member names are the JSON keys the server reads.
             var payload = new
             {
                 operatorExternalId = operatorExternalId,
                 customerId = customerId,
-                customCardId = customerCardId
+                customCardId = customCardId
             };
 
             var json = JsonConvert.SerializeObject(payload);
@@ -86,7 +85,7 @@ namespace Jalnovel.WPF.Service.Api
 
             // No status check is made here; the caller must inspect the returned response to know
             // whether the card was allocated.
-            return await client.PostAsync(String.Format("operators/postallocatecustomcard"), content);
+            return await client.PostAsync("operators/postallocatecustomcard", content);
         }
     }
 }
